@@ -17,7 +17,7 @@ namespace pellenix.publisher.plugins
     /// Коренной элемент из файла с описанием PrePublishing действий
     /// </summary>
     protected XElement m_options;
-    protected XNamespace m_pc = (XNamespace) "http://www.pellenix.com/namespaces/pubcore";
+    protected XNamespace m_pc = "http://www.pellenix.com/namespaces/pubcore";
     protected List<string> m_parameters = new List<string>();
     protected string m_commandline = string.Empty;
 
@@ -40,7 +40,7 @@ namespace pellenix.publisher.plugins
     bool IPublishingAction.ExecutePrePublishing(PublishingJob job)
     {
       bool flag = false;
-      this.ParseOptions(job.XML.Root.Safe<XElement, XElement>((System.Func<XElement, XElement>) (x => x.Element(this.m_pc + "actions"))));
+      this.ParseOptions(job.XML.Root.Safe(x => x.Element(this.m_pc + "actions")));
       string name = Assembly.GetExecutingAssembly().GetName().Name;
       System.Configuration.Configuration pluginConfiguration = this.GetPluginConfiguration();
       if (pluginConfiguration == null)
@@ -93,12 +93,12 @@ namespace pellenix.publisher.plugins
         this.m_parameters.Clear();
         this.m_commandline = string.Empty;
       }
-      this.m_options.Add((object) new XElement(this.m_pc + "option", (object) new XAttribute((XName) "name", (object) uniqName), (object) new XAttribute((XName) "displayName", (object) displayName), (object) new XAttribute((XName) "required", (object) required.ToString()), (object) new XAttribute((XName) "description", (object) description), (object) new XAttribute((XName) "key", (object) key), (object) new XAttribute((XName) "type", (object) type), (object) new XAttribute((XName) "options", (object) options), (object) new XAttribute((XName) "defaultValue", (object) defaultValue)));
+      this.m_options.Add(new XElement(this.m_pc + "option", new XAttribute("name", uniqName), new XAttribute("displayName", displayName), new XAttribute("required", required.ToString()), new XAttribute("description", description), new XAttribute("key", key), new XAttribute("type", type), new XAttribute("options", options), new XAttribute("defaultValue", defaultValue)));
       if (!string.IsNullOrEmpty(key) && !string.IsNullOrWhiteSpace(key))
         this.m_parameters.Add(key);
       if (!string.IsNullOrEmpty(defaultValue) && !string.IsNullOrWhiteSpace(defaultValue))
         this.m_parameters.Add(defaultValue);
-      string strRight = string.Format("{0} {1}", (object) key, (object) defaultValue).Trim();
+      string strRight = string.Format("{0} {1}", key, defaultValue).Trim();
       if (!string.IsNullOrEmpty(this.m_commandline) && !string.IsNullOrEmpty(strRight))
         this.m_commandline += " ";
       this.m_commandline += strRight;
@@ -109,15 +109,15 @@ namespace pellenix.publisher.plugins
     {
       if (xelActions == null)
         return false;
-      XElement xelOptions = (XElement) null;
+      XElement xelOptions = null;
       foreach (XElement xelement1 in xelActions.Elements(this.m_pc + "extern").ToList<XElement>())
       {
         XElement xelement2 = xelement1;
-        XAttribute actionClass = xelement2.Safe<XElement, XElement>((System.Func<XElement, XElement>) (x => x.Element(this.m_pc + "assembly"))).Safe<XElement, XAttribute>((System.Func<XElement, XAttribute>) (x => x.Attribute((XName) "class")));
-        if (actionClass != null && actionClass.Value.ToString().Equals("pellenix.publisher.plugins.PreActionParameterNewRequest"))
+        XAttribute actionClass = xelement2.Safe(x => x.Element(this.m_pc + "assembly")).Safe(x => x.Attribute("class"));
+        if (actionClass != null && actionClass.Value.Equals("pellenix.publisher.plugins.PreActionParameterNewRequest"))
         {
           XElement xelement3 = xelement2;
-          xelOptions = xelement3.Safe<XElement, XElement>((System.Func<XElement, XElement>) (x => x.Element(this.m_pc + "options")));
+          xelOptions = xelement3.Safe(x => x.Element(this.m_pc + "options"));
           break;
         }
       }
@@ -145,7 +145,7 @@ namespace pellenix.publisher.plugins
 
     private System.Configuration.Configuration GetPluginConfiguration()
     {
-      System.Configuration.Configuration configuration = (System.Configuration.Configuration) null;
+      System.Configuration.Configuration configuration = null;
       string location = this.GetType().Assembly.Location;
       try
       {

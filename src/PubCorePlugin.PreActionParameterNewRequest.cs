@@ -45,7 +45,7 @@ namespace pellenix.publisher.plugins
       System.Configuration.Configuration pluginConfiguration = this.GetPluginConfiguration();
       if (pluginConfiguration == null)
         throw new Exception("No config file for PreActionNewRequest plugin");
-      using (QueueSupplier queueSupplier2 = new QueueSupplier(this.GetAppSetting(pluginConfiguration, "ConnectionString"), name + Process.GetCurrentProcess().Id.ToString()))
+      using (QueueSupplier queueSupplier = new QueueSupplier(this.GetAppSetting(pluginConfiguration, "ConnectionString"), name + Process.GetCurrentProcess().Id.ToString()))
       {
         PublishingJob publishingJob;
         if (this.m_parameters != null && this.m_parameters.Count > 0)
@@ -53,10 +53,9 @@ namespace pellenix.publisher.plugins
           publishingJob = new PublishingJob(job.XML);
           publishingJob.PrePublishingActions.Clear();
           publishingJob.PostPublishingActions.Clear();
-          PublishingJob publishingJob2 = publishingJob;
           publishingJob.Source = Path.GetFullPath(this.m_parameters[0]);
-          publishingJob2.Destination = publishingJob.Source + ".3D";
-          flag = queueSupplier2.AddRequest(publishingJob.XML, -1L, new DateTime?(), 1) > 0L;
+          publishingJob.Destination = publishingJob.Source + ".3D";
+          flag = queueSupplier.AddRequest(publishingJob.XML, -1L, null, 1) > 0L;
         }
       }
       return flag;
@@ -110,14 +109,12 @@ namespace pellenix.publisher.plugins
       if (xelActions == null)
         return false;
       XElement xelOptions = null;
-      foreach (XElement xelement1 in xelActions.Elements(this.m_pc + "extern").ToList<XElement>())
+      foreach (XElement xelExtern in xelActions.Elements(this.m_pc + "extern").ToList<XElement>())
       {
-        XElement xelement2 = xelement1;
-        XAttribute actionClass = xelement2.Safe(x => x.Element(this.m_pc + "assembly")).Safe(x => x.Attribute("class"));
+        XAttribute actionClass = xelExtern.Safe(x => x.Element(this.m_pc + "assembly")).Safe(x => x.Attribute("class"));
         if (actionClass != null && actionClass.Value.Equals("pellenix.publisher.plugins.PreActionParameterNewRequest"))
         {
-          XElement xelement3 = xelement2;
-          xelOptions = xelement3.Safe(x => x.Element(this.m_pc + "options"));
+          xelOptions = xelExtern.Safe(x => x.Element(this.m_pc + "options"));
           break;
         }
       }
